@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Threading;
+using System.Linq;
 
 namespace CourseMate
 {
@@ -432,7 +433,7 @@ namespace CourseMate
 				if (readStream != null) readStream.Close();
 			}
 		}
-		private void updateFirmware()
+		public void updateFirmware()
 		{
 			writeFirmware();
 			verifyFirmware();
@@ -688,6 +689,7 @@ namespace CourseMate
 				m_checksum = 0,
 				m_length = 0
 			});
+			buf[9] = (byte)(0xff - buf.Sum(b => b));
 			// Clearing the command first means a stale reply cannot pass the command check.
 			receiverPacket.m_command = 0;
 			waitHandle.Reset();
@@ -716,6 +718,7 @@ namespace CourseMate
 				m_checksum = 0,
 				m_length = 0
 			});
+			buf[9] = (byte)(0xff - buf.Sum(b => b));
 			receiverPacket.m_command = 0;
 			waitHandle.Reset();
 
@@ -745,6 +748,7 @@ namespace CourseMate
 				m_checksum = 0,
 				m_length = 0
 			});
+			buf[9] = (byte)(0xff - buf.Sum(b => b));
 			receiverPacket.m_command = 0;
 			waitHandle.Reset();
 			UsbLibrary.HIDDevice.m_oFile.Write(buf, 0, UsbLibrary.HIDDevice.m_nOutputReportLength);
