@@ -158,6 +158,13 @@ namespace CourseMate.Tests
 			string[] lines = File.ReadAllLines(sniffer.saveFileDialog1.FileName, shiftJis);
 			Assert.StartsWith("GCID,", lines[0]);
 			Assert.Equal(points, lines.Skip(1));
+
+			// A watch that stops answering ends the dump as failed.
+			Process.Start("kill", "-STOP " + m_oWatch.Id).WaitForExit();
+			Thread dump = new Thread(sniffer.spiFlash.DumpMarkedPoint) { IsBackground = true };
+			dump.Start();
+			Assert.True(dump.Join(10000));
+			Assert.False(sniffer.spiFlash.flashReadWriteStatus);
 		}
 
 		[Fact]

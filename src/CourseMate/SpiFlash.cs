@@ -243,8 +243,9 @@ namespace CourseMate
 		}
 
 		/// <summary>
-		/// Blocks until the receive side sets waitHandle, with no timeout. The copy uses the length
-		/// from the reply, not the requested length, so data must have room for it at index.
+		/// Waits up to 1 second for the receive side to set waitHandle, and gives false without a
+		/// reply. The copy uses the length from the reply, not the requested length, so data must
+		/// have room for it at index.
 		/// </summary>
 		private bool ReadPacket(UInt32 address, ref byte[] data, UInt32 index, UInt32 length)
 		{
@@ -274,9 +275,7 @@ namespace CourseMate
 				waitHandle.Reset();
 				UsbLibrary.HIDDevice.m_oFile.Write(buf, 0, UsbLibrary.HIDDevice.m_nOutputReportLength);
 
-				waitHandle.WaitOne();
-
-				if (receiverPacket.m_command == SpiFlash.FLASH_COMMAND_READ)
+				if (waitHandle.WaitOne(1000, false) && (receiverPacket.m_command == SpiFlash.FLASH_COMMAND_READ))
 				{
 					Array.Copy(receiverPacket.m_data, 0, data, index, receiverPacket.m_length);
 				}
@@ -339,7 +338,10 @@ namespace CourseMate
 				for (int index=0;index<5000;index++)
 				{
 					address = (UInt32)(MARK_POINT_START_ADDRESS + (UInt32)(index * 256));
-					ReadPacket(address, ref buf, 0, PACKET_M_DATA_SIZE);
+					if (!ReadPacket(address, ref buf, 0, PACKET_M_DATA_SIZE))
+					{
+						return;
+					}
 					if (buf[0] == 0xFF)
 					{
 						break;
@@ -421,7 +423,7 @@ namespace CourseMate
 			}
 			catch (EndOfStreamException ex)
 			{
-				MessageBox.Show("Error writing the data.\n{0}", ex.GetType().Name);
+				MessageBox.Show(string.Format("Error writing the data.\n{0}", ex.GetType().Name));
 			}
 			catch (Exception ex)
 			{
@@ -495,7 +497,7 @@ namespace CourseMate
 			}
 			catch (EndOfStreamException ex)
 			{
-				MessageBox.Show("Error writing the data.\n{0}", ex.GetType().Name);
+				MessageBox.Show(string.Format("Error writing the data.\n{0}", ex.GetType().Name));
 				return;
 			}
 			catch (Exception ex)
@@ -589,7 +591,7 @@ namespace CourseMate
 			}
 			catch (EndOfStreamException ex)
 			{
-				MessageBox.Show("Error writing the data.\n{0}", ex.GetType().Name);
+				MessageBox.Show(string.Format("Error writing the data.\n{0}", ex.GetType().Name));
 				return;
 			}
 			catch (Exception ex)
