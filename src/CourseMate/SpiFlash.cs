@@ -61,7 +61,7 @@ namespace CourseMate
 			public UInt32 m_address;
 			public UInt32 m_checksum;
 			public UInt32 m_length;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)(PACKET_M_DATA_SIZE))]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)PACKET_M_DATA_SIZE)]
 			public byte[] m_data;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
 			public byte[] Reserved;
@@ -75,7 +75,7 @@ namespace CourseMate
 			public UInt32 m_address;
 			public UInt32 m_checksum;
 			public UInt32 m_length;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)(PACKET_M_DATA_SIZE))]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)PACKET_M_DATA_SIZE)]
 			public byte[] m_data;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
 			public byte[] Reserved;
@@ -334,10 +334,10 @@ namespace CourseMate
 				// The negative count is reported before the loop, the same way the write and
 				// verify methods report their totals.
 				main.backgroundWorker1.ReportProgress(-5000);
-				UInt32 address = (UInt32)(MARK_POINT_START_ADDRESS);
+				UInt32 address = MARK_POINT_START_ADDRESS;
 				for (int index=0;index<5000;index++)
 				{
-					address = (UInt32)(MARK_POINT_START_ADDRESS + (UInt32)(index * 256));
+					address = MARK_POINT_START_ADDRESS + (UInt32)(index * 256);
 					if (!ReadPacket(address, ref buf, 0, PACKET_M_DATA_SIZE))
 					{
 						return;
@@ -363,7 +363,7 @@ namespace CourseMate
 							{
 								readLength = PACKET_M_DATA_SIZE;
 							}
-							if (!ReadPacket((UInt32)(address + loop), ref buf, (UInt32)loop, readLength))
+							if (!ReadPacket(address + loop, ref buf, loop, readLength))
 							{
 								return;
 							}
@@ -396,19 +396,19 @@ namespace CourseMate
 				{
 					UInt32 startAddress = FLASH_ADDRESS_GOLF_START;
 					UInt32 writeLength;
-					for (UInt32 firstAddress = 0; firstAddress < (golfSize); firstAddress += (UInt32)SpiFlash.PACKET_M_DATA_SIZE)
+					for (UInt32 firstAddress = 0; firstAddress < golfSize; firstAddress += PACKET_M_DATA_SIZE)
 					{
-						writeLength = (UInt32)golfSize - firstAddress;
+						writeLength = golfSize - firstAddress;
 						if (writeLength < PACKET_M_DATA_SIZE)
 						{
-							if (!WritePacket(startAddress + (UInt32)firstAddress, writeData, firstAddress, writeLength))
+							if (!WritePacket(startAddress + firstAddress, writeData, firstAddress, writeLength))
 							{
 								return;
 							}
 						}
 						else
 						{
-							if (!WritePacket(startAddress + (UInt32)firstAddress, writeData, firstAddress, PACKET_M_DATA_SIZE))
+							if (!WritePacket(startAddress + firstAddress, writeData, firstAddress, PACKET_M_DATA_SIZE))
 							{
 								return;
 							}
@@ -473,19 +473,19 @@ namespace CourseMate
 				}
 
 				UInt32 writeLength;
-				for (UInt32 firstAddress = 0; firstAddress < (filesz); firstAddress += PACKET_M_DATA_SIZE)
+				for (UInt32 firstAddress = 0; firstAddress < filesz; firstAddress += PACKET_M_DATA_SIZE)
 				{
-					writeLength = (UInt32)filesz - firstAddress;
+					writeLength = filesz - firstAddress;
 					if (writeLength < PACKET_M_DATA_SIZE)
 					{
-						if (!WritePacket((UInt32)(currentAddress + firstAddress), writeData, firstAddress, writeLength))
+						if (!WritePacket(currentAddress + firstAddress, writeData, firstAddress, writeLength))
 						{
 							return;
 						}
 					}
 					else
 					{
-						if (!WritePacket((UInt32)(currentAddress + firstAddress), writeData, firstAddress, PACKET_M_DATA_SIZE))
+						if (!WritePacket(currentAddress + firstAddress, writeData, firstAddress, PACKET_M_DATA_SIZE))
 						{
 							return;
 						}
@@ -532,12 +532,12 @@ namespace CourseMate
 
 				UInt32 readLength;
 				byte[] readData = new byte[32];
-				for (UInt32 firstAddress = 0; firstAddress < (filesz); firstAddress += PACKET_M_DATA_SIZE)
+				for (UInt32 firstAddress = 0; firstAddress < filesz; firstAddress += PACKET_M_DATA_SIZE)
 				{
-					readLength = (UInt32)filesz - firstAddress;
+					readLength = filesz - firstAddress;
 					if (readLength < PACKET_M_DATA_SIZE)
 					{
-						if (!ReadPacket((UInt32)(currentAddress + firstAddress), ref readData, 0, readLength))
+						if (!ReadPacket(currentAddress + firstAddress, ref readData, 0, readLength))
 						{
 							return;
 						}
@@ -555,7 +555,7 @@ namespace CourseMate
 					}
 					else
 					{
-						if (!ReadPacket((UInt32)(currentAddress + firstAddress), ref readData, 0, PACKET_M_DATA_SIZE))
+						if (!ReadPacket(currentAddress + firstAddress, ref readData, 0, PACKET_M_DATA_SIZE))
 						{
 							return;
 						}
@@ -563,7 +563,7 @@ namespace CourseMate
 						{
 							check_sum += readData[i];
 
-							if (readData[i] != (byte)writeData[firstAddress + i])
+							if (readData[i] != writeData[firstAddress + i])
 							{
 								System.Console.WriteLine("verify fail flash[0x" + (FLASH_ADDRESS_FIRMWARE + firstAddress + i).ToString("X8") + "] " + readData[i] + "!= " + writeData[firstAddress + i]);
 								return;
@@ -577,10 +577,10 @@ namespace CourseMate
 				// true without this record.
 				if (!DFU_Mode) {
 					// フラッシュ更新完了ステータス
-					Array.Copy(BitConverter.GetBytes((UInt32)0xAAFF1155), 0, buf, 0, 4);	// 固定値
-					Array.Copy(BitConverter.GetBytes((UInt32)check_sum), 0, buf, 4, 4);		// サムチェック
-					Array.Copy(BitConverter.GetBytes((UInt32)filesz), 0, buf, 8, 4);		// ファイル長
-					Array.Copy(BitConverter.GetBytes((UInt32)0xFFFFFFFF), 0, buf, 12, 4);		// (空き)
+					Array.Copy(BitConverter.GetBytes(0xAAFF1155), 0, buf, 0, 4);	// 固定値
+					Array.Copy(BitConverter.GetBytes(check_sum), 0, buf, 4, 4);		// サムチェック
+					Array.Copy(BitConverter.GetBytes(filesz), 0, buf, 8, 4);		// ファイル長
+					Array.Copy(BitConverter.GetBytes(0xFFFFFFFF), 0, buf, 12, 4);		// (空き)
 					if (!WritePacket(0x000BCFF0, buf, 0, 16))         // ハードコード、更新完了フラグのアドレス
 					{
 						return;
