@@ -334,10 +334,9 @@ namespace CourseMate
 				// The negative count is reported before the loop, the same way the write and
 				// verify methods report their totals.
 				main.backgroundWorker1.ReportProgress(-5000);
-				UInt32 address = MARK_POINT_START_ADDRESS;
 				for (int index=0;index<5000;index++)
 				{
-					address = MARK_POINT_START_ADDRESS + (UInt32)(index * 256);
+					UInt32 address = MARK_POINT_START_ADDRESS + (UInt32)(index * 256);
 					if (!ReadPacket(address, ref buf, 0, PACKET_M_DATA_SIZE))
 					{
 						return;
@@ -370,8 +369,7 @@ namespace CourseMate
 						}
 					}
 					
-					string s = enc.GetString(buf, 1, buf[0]) + "\r\n";
-					writer.Write(s);
+					writer.Write(enc.GetString(buf, 1, buf[0]) + "\r\n");
 
 					main.backgroundWorker1.ReportProgress(index);
 				}
@@ -615,11 +613,8 @@ namespace CourseMate
 			{
 				readStream = new FileStream(FileName, FileMode.Open);
 				binaryReader = new BinaryReader(readStream);
-				UInt32 filesz = (UInt32)binaryReader.BaseStream.Length;
-
-				String date_Time = "";
 				byte[] MyBytes = binaryReader.ReadBytes(6);
-				date_Time = Encoding.ASCII.GetString(MyBytes, 0, 2) + "/";
+				String date_Time = Encoding.ASCII.GetString(MyBytes, 0, 2) + "/";
 				date_Time = date_Time + Encoding.ASCII.GetString(MyBytes, 2, 2) + "/";
 				date_Time = date_Time + Encoding.ASCII.GetString(MyBytes, 4, 2);
 				return DateTime.Parse(date_Time);
@@ -647,11 +642,9 @@ namespace CourseMate
 				{
 					// Pinning keeps the array from moving while PtrToStructure reads it.
 					GCHandle gcHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
-					SETTING_DATA userItem = (SETTING_DATA)Marshal.PtrToStructure(
+					settingData = (SETTING_DATA)Marshal.PtrToStructure(
 						gcHandle.AddrOfPinnedObject(), typeof(SETTING_DATA));
 					gcHandle.Free();
-
-					settingData = userItem;
 				}
 				catch (InvalidOperationException ex)
 				{
@@ -703,8 +696,7 @@ namespace CourseMate
 				if ((receiverPacket.m_command == SpiFlash.USB_COMMAND_GET_FIRMWARE_VERSION)
 					&&(receiverPacket.m_length==4))
 				{
-					string ver = Encoding.ASCII.GetString(receiverPacket.m_data, 0, (int)receiverPacket.m_length);
-					return ver;
+					return Encoding.ASCII.GetString(receiverPacket.m_data, 0, (int)receiverPacket.m_length);
 				}
 			}
 			return String.Empty;
@@ -731,8 +723,7 @@ namespace CourseMate
 				// Accepts up to 10 bytes and cuts the result at the first NUL.
 				if ((receiverPacket.m_command == SpiFlash.USB_COMMAND_GET_MODEL_NAME) && (receiverPacket.m_length <= 10))
 				{
-					string s = Encoding.ASCII.GetString(receiverPacket.m_data, 0, (int)receiverPacket.m_length);
-					return s.Split('\0')[0]; ;
+					return Encoding.ASCII.GetString(receiverPacket.m_data, 0, (int)receiverPacket.m_length).Split('\0')[0];
 				}
 			}
 			return String.Empty;
