@@ -529,7 +529,7 @@ namespace CourseMate
 				UInt32 currentAddress = FLASH_ADDRESS_FIRMWARE;
 
 				UInt32 readLength;
-				byte[] readData = new byte[32];
+				byte[] readData = new byte[PACKET_M_DATA_SIZE];
 				for (UInt32 firstAddress = 0; firstAddress < filesz; firstAddress += PACKET_M_DATA_SIZE)
 				{
 					readLength = filesz - firstAddress;
